@@ -18,10 +18,10 @@ namespace BalancaTorreWinUI3.Tests
         public const string Impedancia5000 = "020000028813000094110000";
         public const string EstadoComFrequencia72 = "03005448";
 
-        public static string Peso(double kg, string prefixo = "11")
+        public static string Peso(double kg)
         {
             int centesimos = (int)Math.Round(kg * 100);
-            return prefixo + "008000" + Hex(BitConverter.GetBytes((ushort)centesimos));
+            return "11008000" + Hex(BitConverter.GetBytes((ushort)centesimos));
         }
 
         public static string Impedancia(string cabecalho, params int[] valores)
