@@ -49,6 +49,7 @@ namespace BalancaTorreWinUI3
         private Timer loadingTimer;
         private int loadingDots = 0;
         private bool isScanning = false;
+        private int numeroDaBusca = 0;
         private bool isFirstActivation = true;
         private bool isBluetoothAvailable = false;
         /// <summary>
@@ -312,11 +313,13 @@ namespace BalancaTorreWinUI3
             {
                 StartLoadingAnimation();
                 watcher.Start();
-                // The 30-second timeout acts only while isScanning is still set. The advertisement
-                // handler clears it as soon as a matching device is seen.
+                // The 30-second timeout acts only while isScanning is still set and no newer scan
+                // has started. The advertisement handler clears it as soon as a matching device is
+                // seen.
+                int busca = ++numeroDaBusca;
                 _ = Task.Delay(30000).ContinueWith(async _ =>
                 {
-                    if (isScanning)
+                    if (isScanning && busca == numeroDaBusca)
                     {
                         await DispatcherQueue.EnqueueAsync(() =>
                         {
@@ -345,9 +348,13 @@ namespace BalancaTorreWinUI3
                 try
                 {
                     // Stopping here and clearing isScanning keeps the timeout from reporting a
-                    // failure after a match.
-                    watcher.Stop();
-                    isScanning = false;
+                    // failure after a match, and makes a repeated match of the same scan return.
+                    lock (watcher)
+                    {
+                        if (!isScanning) return;
+                        watcher.Stop();
+                        isScanning = false;
+                    }
 
                     await DispatcherQueue.EnqueueAsync(async () =>
                     {
@@ -378,6 +385,13 @@ namespace BalancaTorreWinUI3
         {
             try
             {
+                // A previous connection is released first, so its handlers and characteristics
+                // are not reused.
+                if (f1 != null) f1.ValueChanged -= OnValueChanged;
+                if (f2 != null) f2.ValueChanged -= OnValueChanged;
+                if (f3 != null) f3.ValueChanged -= OnValueChanged;
+                f1 = f2 = f3 = null;
+                device?.Dispose();
                 device = await BluetoothLEDevice.FromBluetoothAddressAsync(address);
                 if (device == null) return false;
 
@@ -496,11 +510,17 @@ namespace BalancaTorreWinUI3
                             UpdateStatus("⏳ Processando dados...");
                             // The order is parse, post, reset, reload. EnviarDadosParaAPI catches
                             // its own errors, so the reset and reload still run when the post
-                            // fails.
-                            string json = JsonConvert.SerializeObject(BioDadosParser.Parse(fff3HexPackets,paciente), Formatting.Indented);
-                            UpdateStatus("✅ Medição concluída com sucesso!");
-                            await EnviarDadosParaAPI(json);
-                            ResetMeasurementData();
+                            // fails. The reset also runs when parsing throws.
+                            try
+                            {
+                                string json = JsonConvert.SerializeObject(BioDadosParser.Parse(fff3HexPackets,paciente), Formatting.Indented);
+                                UpdateStatus("✅ Medição concluída com sucesso!");
+                                await EnviarDadosParaAPI(json);
+                            }
+                            finally
+                            {
+                                ResetMeasurementData();
+                            }
                             MyWebView.CoreWebView2.Reload();
                             UpdateStatus("✅ Pronto para nova medição");
                         }
@@ -567,7 +587,15 @@ namespace BalancaTorreWinUI3
                     XamlRoot = this.Content.XamlRoot
                 };
 
-                await dialog.ShowAsync();
+                try
+                {
+                    await dialog.ShowAsync();
+                }
+                catch (Exception ex)
+                {
+                    // Only one ContentDialog may be open at a time, so a second one throws here.
+                    LogError("Erro ao exibir diálogo: " + title, ex);
+                }
             });
         }
 

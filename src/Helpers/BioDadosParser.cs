@@ -218,15 +218,15 @@ namespace BalancaTorreWinUI3.Helpers
                     // Tronco (bit 2)
                     if ((measuredParts & 0b00000100) == 0b00000100)
                     {
-                        if (impedanceData.Length >= impedanceLength)
+                        if (impedanceData.Length >= 5 * impedanceLength)
                         {
-                            bio.z20KhzTrunkEnCode = GetImpedance(impedanceData.Substring(0, impedanceLength));
+                            bio.z20KhzTrunkEnCode = GetImpedance(impedanceData.Substring(4 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância tronco 20KHz: {bio.z20KhzTrunkEnCode}");
                         }
 
-                        if (impedanceData.Length >= 2 * impedanceLength)
+                        if (impedanceData.Length >= 6 * impedanceLength)
                         {
-                            bio.z100KhzTrunkEnCode = GetImpedance(impedanceData.Substring(1 * impedanceLength, impedanceLength));
+                            bio.z100KhzTrunkEnCode = GetImpedance(impedanceData.Substring(5 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância tronco 100KHz: {bio.z100KhzTrunkEnCode}");
                         }
                     }
@@ -234,15 +234,15 @@ namespace BalancaTorreWinUI3.Helpers
                     // Pé direito (bit 3)
                     if ((measuredParts & 0b00001000) == 0b00001000)
                     {
-                        if (impedanceData.Length >= 3 * impedanceLength)
+                        if (impedanceData.Length >= 7 * impedanceLength)
                         {
-                            bio.z20KhzRightLegEnCode = GetImpedance(impedanceData.Substring(2 * impedanceLength, impedanceLength));
+                            bio.z20KhzRightLegEnCode = GetImpedance(impedanceData.Substring(6 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância pé direito 20KHz: {bio.z20KhzRightLegEnCode}");
                         }
 
-                        if (impedanceData.Length >= 4 * impedanceLength)
+                        if (impedanceData.Length >= 8 * impedanceLength)
                         {
-                            bio.z100KhzRightLegEnCode = GetImpedance(impedanceData.Substring(3 * impedanceLength, impedanceLength));
+                            bio.z100KhzRightLegEnCode = GetImpedance(impedanceData.Substring(7 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância pé direito 100KHz: {bio.z100KhzRightLegEnCode}");
                         }
                     }
@@ -250,15 +250,15 @@ namespace BalancaTorreWinUI3.Helpers
                     // Pé esquerdo (bit 4)
                     if ((measuredParts & 0b00010000) == 0b00010000)
                     {
-                        if (impedanceData.Length >= impedanceLength)
+                        if (impedanceData.Length >= 9 * impedanceLength)
                         {
-                            bio.z20KhzLeftLegEnCode = GetImpedance(impedanceData.Substring(0, impedanceLength));
+                            bio.z20KhzLeftLegEnCode = GetImpedance(impedanceData.Substring(8 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância pé esquerdo 20KHz: {bio.z20KhzLeftLegEnCode}");
                         }
 
-                        if (impedanceData.Length >= 2 * impedanceLength)
+                        if (impedanceData.Length >= 10 * impedanceLength)
                         {
-                            bio.z100KhzLeftLegEnCode = GetImpedance(impedanceData.Substring(1 * impedanceLength, impedanceLength));
+                            bio.z100KhzLeftLegEnCode = GetImpedance(impedanceData.Substring(9 * impedanceLength, impedanceLength));
                             Console.WriteLine($"Impedância pé esquerdo 100KHz: {bio.z100KhzLeftLegEnCode}");
                         }
                     }
@@ -268,7 +268,7 @@ namespace BalancaTorreWinUI3.Helpers
                     {
                         if (bio.z20KhzRightLegEnCode > 0 || bio.z20KhzLeftLegEnCode > 0)
                         {
-                            bio.impedance = (bio.z20KhzRightLegEnCode + bio.z20KhzLeftLegEnCode) / 2;
+                            bio.impedance = (bio.z20KhzRightLegEnCode + bio.z20KhzLeftLegEnCode) / (bio.z20KhzRightLegEnCode > 0 && bio.z20KhzLeftLegEnCode > 0 ? 2 : 1);
                             Console.WriteLine($"Impedância principal calculada a partir dos 8 eletrodos: {bio.impedance}");
                         }
                     }
@@ -301,6 +301,8 @@ namespace BalancaTorreWinUI3.Helpers
                 // Salvar os bytes para uso posterior
                 bio.statePacketLowByte = lowByte;
                 bio.statePacketHighByte = highByte;
+                if (hex.Length >= 10 && (lowByte & 0b01000000) == 0b01000000)
+                    bio.heartRate = GetHeartRate(hex.Substring(8, 2));
 
                 // Verificar peso estável e completude da medição
                 bio.isStableWeight = (lowByte & 0b00000100) == 0b00000100;
@@ -444,15 +446,11 @@ namespace BalancaTorreWinUI3.Helpers
                 // Verificar se a medição da frequência cardíaca foi bem-sucedida
                 if ((bio.statePacketLowByte & 0b01000000) == 0b01000000)
                 {
-                    // Frequência cardíaca está codificada nos 7 bits baixos do byte alto
-                    bio.heartRate = (bio.statePacketHighByte & 0b01111111);
-
                     // Validar o valor da frequência cardíaca (normalmente entre 40 e 200bpm)
                     if (bio.heartRate < 40 || bio.heartRate > 200)
                     {
-                        // Heart rate is the low 7 bits of the high state byte, so the most it can
-                        // be is 127. For example 0x48 gives 72 bpm. A value outside 40–200 is
-                        // reported as 0 with isHeartRating false.
+                        // Heart rate is the byte after the two state bytes, so 0x48 gives 72 bpm.
+                        // A value outside 40–200 is reported as 0 with isHeartRating false.
                         bio.heartRate = 0;
                         bio.isHeartRating = false;
                         return;

@@ -16,7 +16,7 @@ namespace BalancaTorreWinUI3.Tests
     internal static class Pacotes
     {
         public const string Impedancia5000 = "020000028813000094110000";
-        public const string EstadoComFrequencia72 = "03005448";
+        public const string EstadoComFrequencia72 = "0300548148";
 
         public static string Peso(double kg)
         {

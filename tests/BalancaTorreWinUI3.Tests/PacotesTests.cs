@@ -28,26 +28,22 @@ namespace BalancaTorreWinUI3.Tests
         }
 
         [Fact]
-        public void LayoutSegmentadoSegueOBitmaskEUsaAMediaDasPernas()
+        public void LayoutSegmentadoLeCadaParteNaSuaPosicaoEUsaAMediaDasPernas()
         {
-            var bio = Parse(
-                Pacotes.Impedancia("02001800", 2000, 1800, 2200, 2100),
-                Pacotes.Impedancia("02000300", 1000, 900, 1100, 950),
-                Pacotes.Impedancia("02000400", 200, 180));
+            var bio = Parse(Pacotes.Impedancia("02001F00", 1000, 900, 1100, 950, 200, 180, 2200, 2100, 2000, 1800));
 
-            Assert.Equal(2000, bio.z20KhzLeftLegEnCode);
-            Assert.Equal(1800, bio.z100KhzLeftLegEnCode);
-            Assert.Equal(2200, bio.z20KhzRightLegEnCode);
-            Assert.Equal(2100, bio.z100KhzRightLegEnCode);
             Assert.Equal(1000, bio.z20KhzRightArmEnCode);
             Assert.Equal(900, bio.z100KhzRightArmEnCode);
             Assert.Equal(1100, bio.z20KhzLeftArmEnCode);
             Assert.Equal(950, bio.z100KhzLeftArmEnCode);
             Assert.Equal(200, bio.z20KhzTrunkEnCode);
             Assert.Equal(180, bio.z100KhzTrunkEnCode);
+            Assert.Equal(2200, bio.z20KhzRightLegEnCode);
+            Assert.Equal(2100, bio.z100KhzRightLegEnCode);
+            Assert.Equal(2000, bio.z20KhzLeftLegEnCode);
+            Assert.Equal(1800, bio.z100KhzLeftLegEnCode);
             Assert.Equal(95.0, bio.z100KhzLeftArmDeCode);
             Assert.Equal(18.0, bio.z100KhzTrunkDeCode);
-            // The legs came first, so their mean stays the main impedance.
             Assert.Equal(2100, bio.impedance);
         }
 
@@ -71,8 +67,8 @@ namespace BalancaTorreWinUI3.Tests
         }
 
         [Theory]
-        [InlineData("03004027")] // frequência 39, abaixo de 40
-        [InlineData("03000048")] // 72 sem o bit de sucesso da frequência
+        [InlineData("0300400027")] // frequência 39, abaixo de 40
+        [InlineData("0300000048")] // 72 sem o bit de sucesso da frequência
         public void FrequenciaCardiacaSoValeComSucessoEntre40e200(string estado)
         {
             var bio = Parse(estado);
