@@ -243,8 +243,7 @@ namespace BalancaTorreWinUI3
                 var response = await client.GetAsync(endpoint);
                 response.EnsureSuccessStatusCode();
                 var json = await response.Content.ReadAsStringAsync();
-                var paciente = JsonConvert.DeserializeObject<Paciente>(json);
-                return paciente;
+                return JsonConvert.DeserializeObject<Paciente>(json);
             }
             catch (Exception ex)
             {

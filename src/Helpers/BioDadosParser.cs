@@ -92,7 +92,7 @@ namespace BalancaTorreWinUI3.Helpers
 
             var anoAtual = DateTime.Now.Year;
 
-            Int16 idadeCalculada = Convert.ToInt16(anoAtual - paciente.DataNascimento.Year);
+            int idadeCalculada = anoAtual - paciente.DataNascimento.Year;
 
             // The year difference is reduced by one while this year's birthday is still ahead.
             // Someone whose birthday falls later in the year gets one year less than the plain
