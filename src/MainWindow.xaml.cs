@@ -60,7 +60,7 @@ namespace BalancaTorreWinUI3
         public MainWindow()
         {
             InitializeComponent();  
-            InitializeWebViewSimple();
+            InitializeWebView();
             // Active scanning requests scan responses, so a name sent only there still reaches the
             // name filter.
             watcher.ScanningMode = BluetoothLEScanningMode.Active;
@@ -159,7 +159,7 @@ namespace BalancaTorreWinUI3
             }
         }
 
-        private void InitializeWebViewSimple()
+        private void InitializeWebView()
         {
             InitializeUrlMonitoring();
             MyWebView.Source = new Uri("https://portal.example");
